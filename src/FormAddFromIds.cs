@@ -67,14 +67,17 @@ namespace Quatania.CDBIM_PQ_Set
             {
                 String typeLabelPQ = "";
                 String typeLabel = "";
-                // ImageIndex holds the set kind. 1 is a property set and 2 is a quantity set,
-                // matching the P.png and Q.png slots in the image list.
-                if (selNode.ImageIndex == (int)PQ_TYPE.PSET)
+                // The ImageIndex of the level-1 set node holds the set kind. 1 is a property set
+                // and 2 is a quantity set, matching the P.png and Q.png slots in the image list.
+                var setNode = selNode;
+                while (setNode.Level > 1)
+                    setNode = setNode.Parent;
+                if (setNode.ImageIndex == (int)PQ_TYPE.PSET)
                 {
                     typeLabelPQ = "PropertySet";
                     typeLabel = diz.TrMsg("Proprietà");
                 }
-                else if (selNode.ImageIndex > (int)PQ_TYPE.PSET)
+                else if (setNode.ImageIndex > (int)PQ_TYPE.PSET)
                 {
                     typeLabelPQ = "QuantitySet";
                     typeLabel = "Quantità";

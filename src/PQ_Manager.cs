@@ -668,7 +668,7 @@ namespace Quatania.CDBIM_PQ_Set
                                     else
                                         xdatapset.Add(1040, (double)psetsToCheck[j].Item3.Value);
                                     var t = psetsToCheck[j].Item2;
-                                    psetsToCheck.RemoveAt(j);
+                                    psetsToCheck.RemoveAt(j--);
                                     addedprops.Remove(addedprops.FirstOrDefault(u => u.Item2 == t));
                                 }
                             }
