@@ -464,8 +464,8 @@ namespace Quatania.CDBIM_PQ_Set
         }
 
         /// <summary>
-        /// Records the rename, retype (name null: deletion) of a field that the set had when the
-        /// form opened, in the form its XData stores it: "Name|IfcType" for psets, the bare name
+        /// Records the rename, retype or (with name null) deletion of a field that the set had when
+        /// the form opened, in the form its XData stores it: "Name|IfcType" for psets, the bare name
         /// for qsets. A later edit of the same field updates its record.
         /// </summary>
         private void RecordChange(string field, string name, string type)

@@ -36,7 +36,6 @@ namespace Quatania.GenericDatoMgd
         public void Add(int tipo, int value) { items.Add(new CADDato(tipo, value)); }
         public void Add(int tipo, double value) { items.Add(new CADDato(tipo, value)); }
         public void Add(int tipo, Point3DMgd value) { items.Add(new CADDato(tipo, value)); }
-        internal void Add(int tipo, IEntityIDMgd value) { items.Add(new CADDato(tipo, value)); }
         internal void AddObject(int tipo, object value) { items.Add(new CADDato(tipo, value)); }
 
         public int GetCount() { return items.Count; }

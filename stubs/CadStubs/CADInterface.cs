@@ -27,7 +27,7 @@ namespace Quatania.CADInterfaceMgd
         public double Volume { get; set; }
         public List<object[]> XData { get; set; } = new List<object[]>();
 
-        private int FindApp(string app)
+        internal int FindApp(string app)
         {
             return XData.FindIndex(x => (int)x[0] == 1001 && (string)x[1] == app);
         }
@@ -130,7 +130,7 @@ namespace Quatania.CADInterfaceMgd
                 ents = handles.Select(h => CadDrawing.Current.Find(h)).Where(e => e != null).Distinct();
             }
             foreach (var ent in ents.Where(e => Passes(e, filter)).Take(max).ToList())
-                ss.Add(-1, ent);
+                ss.AddObject(-1, ent);
             return ss.GetCount() > 0 ? 1 : 0;
         }
 
@@ -138,7 +138,7 @@ namespace Quatania.CADInterfaceMgd
         {
             foreach (var f in filter ?? new CADDatoArrayMgd())
             {
-                if (f.Tipo == 1001 && ent.GetXData(f.GetStringa(), new CADDatoArrayMgd()) == 0)
+                if (f.Tipo == 1001 && ent.FindApp(f.GetStringa()) < 0)
                     return false;
                 if (f.Tipo == 5020 && ent.Type != f.GetStringa())
                     return false;
