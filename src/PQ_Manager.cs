@@ -660,16 +660,19 @@ namespace Quatania.CDBIM_PQ_Set
                             {
                                 for (int j = 0; j < psetsToCheck.Count; j++)
                                 {
-                                    xdatapset.Add(1000, psetsToCheck[j].Item2 + "|" + psetsToCheck[j].Item4);
-                                    if (psetsToCheck[j].Item3.Type == typeof(string) || psetsToCheck[j].Item3.Type == typeof(object))
-                                        xdatapset.Add(1000, (string)psetsToCheck[j].Item3.Value);
-                                    else if (psetsToCheck[j].Item3.Type == typeof(int))
-                                        xdatapset.Add(1070, (int)psetsToCheck[j].Item3.Value);
-                                    else
-                                        xdatapset.Add(1040, (double)psetsToCheck[j].Item3.Value);
-                                    var t = psetsToCheck[j].Item2;
+                                    if (psetsToCheck[j].Item3.Value != null && psetsToCheck[j].Item3.Value.ToString() != "")
+                                    {
+                                        xdatapset.Add(1000, psetsToCheck[j].Item2 + "|" + psetsToCheck[j].Item4);
+                                        if (psetsToCheck[j].Item3.Type == typeof(string) || psetsToCheck[j].Item3.Type == typeof(object))
+                                            xdatapset.Add(1000, (string)psetsToCheck[j].Item3.Value);
+                                        else if (psetsToCheck[j].Item3.Type == typeof(int))
+                                            xdatapset.Add(1070, (int)psetsToCheck[j].Item3.Value);
+                                        else
+                                            xdatapset.Add(1040, (double)psetsToCheck[j].Item3.Value);
+                                    }
+                                    var t = psetsToCheck[j];
                                     psetsToCheck.RemoveAt(j--);
-                                    addedprops.Remove(addedprops.FirstOrDefault(u => u.Item2 == t));
+                                    addedprops.Remove(t);
                                 }
                             }
 
@@ -715,11 +718,10 @@ namespace Quatania.CDBIM_PQ_Set
                                 }
                                 else
                                     i++;
-                                // i has already been moved to the value entry, so i - 1 is the
-                                // field name. Only the "Key|IfcType" form is removed here. A match
-                                // on a bare key stays pending and is appended again later.
-                                psetsToCheck.Remove(psetsToCheck.FirstOrDefault(u => u.Item2 + "|" + u.Item4 == olddata[i - 1].GetStringa()));
-                                addedprops.Remove(addedprops.FirstOrDefault(u => u.Item2 + "|" + u.Item4 == olddata[i - 1].GetStringa()));
+                                // The matched field of this block, in either form, is no longer
+                                // pending.
+                                psetsToCheck.Remove(t);
+                                addedprops.Remove(t);
                             }
                             else
                             {
@@ -747,8 +749,9 @@ namespace Quatania.CDBIM_PQ_Set
                                 xdatapset.Add(1040, olddata[i].GetDouble());
                         }
                     }
-                    // Props not placed above are added to the end of the data under their set
-                    // name. A new "pset" header is created only if no block of that name exists.
+                    // Props not placed above belong to the last block or to sets the entity lacks,
+                    // so they are added to the end of the data under their set name. A new "pset"
+                    // header is created only if no block of that name exists.
                     if (addedprops.Count > 0)
                     {
                         bool flag = false;
@@ -979,8 +982,7 @@ namespace Quatania.CDBIM_PQ_Set
                                 MessageBox.Show(diz.TrMsg("Errore nella lettura delle proprietà dell'entità!"), "CIVIL Design");
                                 return 0;
                             }
-                            // Fields no longer defined in the set are skipped without advancing
-                            // past their value. The loop then reads that value as a field name.
+                            // Fields no longer defined in the set are skipped with their value.
                             if (curPset.Values.ContainsKey(temp))
                             {
                                 j++;
@@ -1005,6 +1007,8 @@ namespace Quatania.CDBIM_PQ_Set
                                     curPset.Values[temp].Value = xdatapset[j].GetDouble();
                                 }
                             }
+                            else
+                                j++;
                         }
                         else if (newCurPset != null)
                         {
@@ -1237,18 +1241,20 @@ namespace Quatania.CDBIM_PQ_Set
                             // After the "pset"/name header is skipped, the scan advances two
                             // entries per field, landing on field names only. Changes are matched
                             // by exact field text, so it must include the "|IfcType" suffix when
-                            // the stored data uses it.
+                            // the stored data uses it, and only in the blocks of this set.
                             if (pset.Changes.Count > 0)
                             {
+                                string blocco = "";
                                 for (int i = 1; i < xdpset.GetCount(); i++)
                                 {
                                     if (xdpset[i].Tipo == 1000 && xdpset[i].GetStringa() == "pset")
                                     {
                                         i++;
+                                        blocco = xdpset[i].GetStringa();
                                         continue;
                                     }
                                     string campo = xdpset[i].GetStringa();
-                                    var chset = pset.Changes.FirstOrDefault(t => t.OriginalField == campo);
+                                    var chset = pset.Changes.FirstOrDefault(t => t.OriginalField == campo && blocco == pset.Name);
                                     if (chset != null)
                                     {
                                         if (chset.ModifiedField != null)
@@ -1348,8 +1354,9 @@ namespace Quatania.CDBIM_PQ_Set
                                 for (int pos = 1; pos < xdqset.GetCount(); pos++)
                                 {
                                     // pos + 1 is read after a "qset" match. A name entry is
-                                    // expected to always follow.
-                                    if (xdqset[pos].Tipo == 1000 && xdqset[pos].GetStringa() == "qset" && xdqset[pos+1].GetStringa() == nqset.Name)
+                                    // expected to always follow. A renamed set is found under its
+                                    // old name, which the rename pass below then changes.
+                                    if (xdqset[pos].Tipo == 1000 && xdqset[pos].GetStringa() == "qset" && (xdqset[pos+1].GetStringa() == nqset.Name || xdqset[pos+1].GetStringa() == nqset.PreEditName))
                                     {
                                         found = true;
                                         break;
@@ -1411,15 +1418,17 @@ namespace Quatania.CDBIM_PQ_Set
                             {
                                 if (qset.Changes.Count > 0)
                                 {
+                                    string blocco = "";
                                     for (int pos = 1; pos < xdqset.GetCount(); pos++)
                                     {
                                         if (xdqset[pos].Tipo == 1000 && xdqset[pos].GetStringa() == "qset")
                                         {
                                             pos++;
+                                            blocco = xdqset[pos].GetStringa();
                                             continue;
                                         }
                                         string campo = xdqset[pos].GetStringa();
-                                        var chset = qset.Changes.FirstOrDefault(t => t.OriginalField == campo);
+                                        var chset = qset.Changes.FirstOrDefault(t => t.OriginalField == campo && blocco == qset.Name);
                                         if (chset != null)
                                         {
                                             if (chset.ModifiedField != null)

@@ -23,10 +23,10 @@ namespace PQTests
         public void ManageRewritesCustomFilesAndEntityData()
         {
             string scen = NewScenario();
-            File.WriteAllText(Path.Combine(scen, "PropertySet", "IfcWall__Custom.pset"), "[{\"Name\":\"Pset_Custom\",\"IsCustom\":true,\"Properties\":{\"Nota\":\"IfcLabel\",\"Codice\":\"IfcInteger\"}}]");
-            File.WriteAllText(Path.Combine(scen, "QuantitySet", "IfcWall__Custom.qset"), "[{\"Name\":\"Qto_Custom\",\"IsCustom\":true,\"Quantities\":{\"Area\":\"Q_AREA\",\"Pezzi\":\"Q_COUNT\"}}]");
-            AddSolid("2A", 1, 1001, "CD_BIM_PSET", 1000, "pset", 1000, "Pset_Custom", 1000, "Nota|IfcLabel", 1000, "n", 1000, "Codice|IfcInteger", 1070, 5,
-                1001, "CD_BIM_QSET", 1000, "qset", 1000, "Qto_Custom", 1000, "Area", 1000, "Q_AREA", 1040, 2.5, 1000, "Pezzi", 1000, "Q_COUNT", 1070, 3);
+            File.WriteAllText(Path.Combine(scen, "PropertySet", "IfcWall__Custom.pset"), "[{\"Name\":\"Pset_Custom\",\"IsCustom\":true,\"Properties\":{\"Nota\":\"IfcLabel\",\"Codice\":\"IfcInteger\"}},{\"Name\":\"Pset_Altro\",\"IsCustom\":true,\"Properties\":{\"Nota\":\"IfcLabel\"}}]");
+            File.WriteAllText(Path.Combine(scen, "QuantitySet", "IfcWall__Custom.qset"), "[{\"Name\":\"Qto_Custom\",\"IsCustom\":true,\"Quantities\":{\"Area\":\"Q_AREA\",\"Pezzi\":\"Q_COUNT\"}},{\"Name\":\"Qto_Altro\",\"IsCustom\":true,\"Quantities\":{\"Pezzi\":\"Q_COUNT\"}}]");
+            AddSolid("2A", 1, 1001, "CD_BIM_PSET", 1000, "pset", 1000, "Pset_Custom", 1000, "Nota|IfcLabel", 1000, "n", 1000, "Codice|IfcInteger", 1070, 5, 1000, "pset", 1000, "Pset_Altro", 1000, "Nota|IfcLabel", 1000, "a",
+                1001, "CD_BIM_QSET", 1000, "qset", 1000, "Qto_Custom", 1000, "Area", 1000, "Q_AREA", 1040, 2.5, 1000, "Pezzi", 1000, "Q_COUNT", 1070, 3, 1000, "qset", 1000, "Qto_Altro", 1000, "Pezzi", 1000, "Q_COUNT", 1070, 4);
             var messages = Run(() => new PQ_Manager().Run(scen, "CDBIMPQMAN"), f =>
             {
                 SelectClass(f, "IfcWall");
@@ -45,6 +45,7 @@ namespace PQTests
                 SelectSet(f, "Qto_Custom");
                 Edit(f, "Area", "c_type", "Q_LENGTH");
                 Edit(f, "Pezzi", "c_name", "Numero");
+                Get<TextBox>(f, "tb_name").Text = "Qto_Pezzi";
                 Click(f, "b_ok");
             });
             Assert.Equal(new[] { "Nome del set vuoto o già presente!", "Nome del campo vuoto o già presente!" }, messages);
@@ -52,9 +53,11 @@ namespace PQTests
             Assert.Contains("\"Pset_Note\"", pset);
             Assert.Contains("\"Note\": \"IfcLabel\"", pset);
             Assert.DoesNotContain("Codice", pset);
-            Assert.Equal(new object[] { "pset", "Pset_Note", "Note|IfcLabel", "n" }, XData("2A", "CD_BIM_PSET"));
-            // The retyped quantity no longer fits its stored value, so it is removed.
-            Assert.Equal(new object[] { "qset", "Qto_Custom", "Numero", "Q_COUNT", 3 }, XData("2A", "CD_BIM_QSET"));
+            // The fields of the same name in the other sets stay as they are.
+            Assert.Equal(new object[] { "pset", "Pset_Note", "Note|IfcLabel", "n", "pset", "Pset_Altro", "Nota|IfcLabel", "a" }, XData("2A", "CD_BIM_PSET"));
+            // The retyped quantity no longer fits its stored value, so it is removed. The renamed
+            // set keeps its one block.
+            Assert.Equal(new object[] { "qset", "Qto_Pezzi", "Numero", "Q_COUNT", 3, "qset", "Qto_Altro", "Pezzi", "Q_COUNT", 4 }, XData("2A", "CD_BIM_QSET"));
         }
 
         static List<Specification> Specs()

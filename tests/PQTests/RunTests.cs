@@ -16,7 +16,9 @@ namespace PQTests
         public void PQSetSavesTypedValuesAndAdoptsUnknownSets()
         {
             string scen = NewScenario("1A\n");
-            Find("1A").XData.AddRange(new[] { new object[] { 1001, "CD_BIM_PSET" }, new object[] { 1000, "pset" }, new object[] { 1000, "Pset_Extra" }, new object[] { 1000, "Nota|IfcText" }, new object[] { 1000, "vecchia" } });
+            // Vecchio is no longer in the set's file: it is skipped with its value.
+            Find("1A").XData.AddRange(new[] { new object[] { 1001, "CD_BIM_PSET" }, new object[] { 1000, "pset" }, new object[] { 1000, "Pset_WallCommon" }, new object[] { 1000, "Vecchio|IfcInteger" }, new object[] { 1070, 7 },
+                new object[] { 1000, "Reference|IfcLabel" }, new object[] { 1000, "R0" }, new object[] { 1000, "pset" }, new object[] { 1000, "Pset_Extra" }, new object[] { 1000, "Nota|IfcText" }, new object[] { 1000, "vecchia" } });
             var messages = Run(() => new PQ_Manager().Run(scen, "CDBIMPQSET"), f =>
             {
                 SelectSet(f, "Pset_WallCommon");
@@ -28,7 +30,7 @@ namespace PQTests
                 Click(f, "b_ok");
             });
             Assert.Equal(new[] { "Valore non valido per il tipo IfcInteger" }, messages);
-            Assert.Equal(new object[] { "pset", "Pset_WallCommon", "IsExternal|IfcBoolean", "True", "LayerCount|IfcInteger", 12, "pset", "Pset_Extra", "Nota|IfcText", "vecchia" }, XData("1A", "CD_BIM_PSET"));
+            Assert.Equal(new object[] { "pset", "Pset_WallCommon", "Reference|IfcLabel", "R0", "IsExternal|IfcBoolean", "True", "LayerCount|IfcInteger", 12, "pset", "Pset_Extra", "Nota|IfcText", "vecchia" }, XData("1A", "CD_BIM_PSET"));
             Assert.Equal(new object[] { "qset", "Qto_WallBaseQuantities", "Length", "Q_CD_LENGTH", PQ_Manager.CDQ, "GrossVolume", "Q_CD_VOLUME", PQ_Manager.CDQ, "Width", "Q_LENGTH", 0.3 }, XData("1A", "CD_BIM_QSET"));
             Assert.Contains("\"Nota\": \"IfcText\"", File.ReadAllText(Path.Combine(scen, "PropertySet", "IfcWall__Custom.pset")));
         }
@@ -53,19 +55,37 @@ namespace PQTests
         public void ExtendCopiesMarkedValuesToTheSelectedObjects()
         {
             string scen = NewScenario("1A\nS\n1B 2B\n");
-            File.WriteAllText(Path.Combine(scen, "PropertySet", "IfcWall__Custom.pset"), "[{\"Name\":\"Pset_Custom\",\"IsCustom\":true,\"Properties\":{\"Nota\":\"IfcLabel\"}}]");
+            File.WriteAllText(Path.Combine(scen, "PropertySet", "IfcWall__Custom.pset"), "[{\"Name\":\"Pset_Custom\",\"IsCustom\":true,\"Properties\":{\"Nota\":\"IfcLabel\",\"Reference\":\"IfcLabel\"}}]");
             AddSolid("2B", 2);
             Run(() => new PQ_Manager().Run(scen, "CDBIMPQSET"), f => ExtendBoth(f, "1"));
             Assert.Equal(new object[] { "pset", "Pset_WallCommon", "Reference|IfcLabel", "R1", "pset", "Pset_Custom", "Nota|IfcLabel", "N1" }, XData("1B", "CD_BIM_PSET"));
             Assert.Empty(XData("2B", "CD_BIM_PSET"));
 
             // With T an object of another type takes only the custom sets' extended values. The
-            // fields new to a block that another block follows are written inside it.
+            // fields new to a block that another block follows are written inside it, and an
+            // extended field left empty writes nothing.
             Console.SetIn(new StringReader("1A\nT\n1B 2B\n"));
-            Run(() => new PQ_Manager().Run(scen, "CDBIMPQSET"), f => ExtendBoth(f, "2", "IsExternal", "True", "LayerCount", "4"));
+            Run(() => new PQ_Manager().Run(scen, "CDBIMPQSET"), f =>
+            {
+                SelectSet(f, "Pset_WallCommon");
+                Edit(f, "ThermalTransmittance", "c_extend", true);
+                ExtendBoth(f, "2", "IsExternal", "True", "LayerCount", "4");
+            });
             Assert.Equal(new object[] { "pset", "Pset_WallCommon", "Reference|IfcLabel", "R2", "IsExternal|IfcBoolean", "True", "LayerCount|IfcInteger", 4,
                 "pset", "Pset_Custom", "Nota|IfcLabel", "N2" }, XData("1B", "CD_BIM_PSET"));
             Assert.Equal(new object[] { "pset", "Pset_Custom", "Nota|IfcLabel", "N2" }, XData("2B", "CD_BIM_PSET"));
+
+            // A field that two sets share goes to each set's own block, whatever their order.
+            AddSolid("3B", 1, 1001, "CD_BIM_PSET", 1000, "pset", 1000, "Pset_Custom", 1000, "Reference|IfcLabel", 1000, "c0", 1000, "pset", 1000, "Pset_WallCommon", 1000, "Reference|IfcLabel", 1000, "w0");
+            Console.SetIn(new StringReader("1A\nS\n3B\n"));
+            Run(() => new PQ_Manager().Run(scen, "CDBIMPQSET"), f =>
+            {
+                SelectSet(f, "Pset_Custom");
+                Edit(f, "Reference", "c_value", "C3");
+                Edit(f, "Reference", "c_extend", true);
+                ExtendBoth(f, "3");
+            });
+            Assert.Equal(new object[] { "pset", "Pset_Custom", "Reference|IfcLabel", "C3", "Nota|IfcLabel", "N3", "pset", "Pset_WallCommon", "Reference|IfcLabel", "R3" }, XData("3B", "CD_BIM_PSET"));
         }
 
         [Fact]
