@@ -243,7 +243,7 @@ namespace Quatania.CDBIM_PQ_Set
             // LoadEntityData returns 1 plus one for each set found on the entity but not in the
             // files. A value above 1 means new custom sets were adopted from the entity, so they
             // must be written to the "__Custom" files before the entity data is saved.
-            int spectrn = level;
+            int entityDataLevel = level;
 
             FormPQSet frm = new FormPQSet(this, diz, command, ifcver, specs, idsName);
             frm.SetWindowLocation(windowLocation);
@@ -253,7 +253,7 @@ namespace Quatania.CDBIM_PQ_Set
 
                 if (!onlyManage)
                 {
-                    if (spectrn > 1)
+                    if (entityDataLevel > 1)
                     {
                         SavePQset(CdObjectsManager.GetObjectIfcClass(objType));
                     }
@@ -754,7 +754,7 @@ namespace Quatania.CDBIM_PQ_Set
                     // header is created only if no block of that name exists.
                     if (addedprops.Count > 0)
                     {
-                        bool flag = false;
+                        bool blockFound = false;
                         var groups = addedprops.ToLookup(t => t.Item1);
                         for (int j = 0; j < groups.Count; j++)
                         {
@@ -766,7 +766,7 @@ namespace Quatania.CDBIM_PQ_Set
                                     i++;
                                     if (xdatapset[i].GetStringa() == curkey)
                                     {
-                                        flag = true;
+                                        blockFound = true;
                                         foreach (var t in groups.ElementAt(j).ToList())
                                         {
                                             if (t.Item3.Value != null && t.Item3.Value.ToString() != "")
@@ -784,7 +784,7 @@ namespace Quatania.CDBIM_PQ_Set
                                 }
 
                             }
-                            if (!flag)
+                            if (!blockFound)
                             {
                                 // groups.Count is never 0 inside this loop, so this check does not
                                 // skip anything.
@@ -806,7 +806,7 @@ namespace Quatania.CDBIM_PQ_Set
                                     }
                                 }
                             }
-                            flag = false;
+                            blockFound = false;
                         }
                         addedprops.Clear();
                     }
@@ -975,36 +975,36 @@ namespace Quatania.CDBIM_PQ_Set
                         }
                         else if (curPset != null)
                         {
-                            string prop = null;
-                            var temp = GetPropertyNameFromXdataString(xdatapset[j].GetStringa(), out prop);
-                            if (temp == null)
+                            string propType = null;
+                            var propName = GetPropertyNameFromXdataString(xdatapset[j].GetStringa(), out propType);
+                            if (propName == null)
                             {
                                 MessageBox.Show(diz.TrMsg("Errore nella lettura delle proprietà dell'entità!"), "CIVIL Design");
                                 return 0;
                             }
                             // Fields no longer defined in the set are skipped with their value.
-                            if (curPset.Values.ContainsKey(temp))
+                            if (curPset.Values.ContainsKey(propName))
                             {
                                 j++;
                                 int gc = xdatapset[j].Tipo;
                                 if (gc == 1000)
                                 {
-                                    curPset.Values[temp].Type = typeof(string);
-                                    curPset.Values[temp].Value = xdatapset[j].GetStringa();
+                                    curPset.Values[propName].Type = typeof(string);
+                                    curPset.Values[propName].Value = xdatapset[j].GetStringa();
                                     // Booleans and logicals are stored as text, so the value type
                                     // is set back to object to restore the boolean editor.
-                                    if (curPset.Properties[temp] == "IfcBoolean" || curPset.Properties[temp] == "IfcLogical")
-                                        curPset.Values[temp].Type = typeof(object);
+                                    if (curPset.Properties[propName] == "IfcBoolean" || curPset.Properties[propName] == "IfcLogical")
+                                        curPset.Values[propName].Type = typeof(object);
                                 }
                                 else if (gc == 1070)
                                 {
-                                    curPset.Values[temp].Type = typeof(int);
-                                    curPset.Values[temp].Value = xdatapset[j].GetIntero();
+                                    curPset.Values[propName].Type = typeof(int);
+                                    curPset.Values[propName].Value = xdatapset[j].GetIntero();
                                 }
                                 else if (gc == 1040)
                                 {
-                                    curPset.Values[temp].Type = typeof(double);
-                                    curPset.Values[temp].Value = xdatapset[j].GetDouble();
+                                    curPset.Values[propName].Type = typeof(double);
+                                    curPset.Values[propName].Value = xdatapset[j].GetDouble();
                                 }
                             }
                             else
@@ -1017,8 +1017,8 @@ namespace Quatania.CDBIM_PQ_Set
                             // gives IfcLogical, other text gives IfcText, 1070 gives IfcInteger
                             // and 1040 gives IfcReal. The type written after "|" in the XData is
                             // not used.
-                            string prop = null;
-                            var temp = GetPropertyNameFromXdataString(xdatapset[j].GetStringa(), out prop);
+                            string propType = null;
+                            var propName = GetPropertyNameFromXdataString(xdatapset[j].GetStringa(), out propType);
                             j++;
                             int type = xdatapset[j].Tipo;
                             if (type == 1000)
@@ -1027,56 +1027,56 @@ namespace Quatania.CDBIM_PQ_Set
                                 //Se valore di tipo booleano
                                 if (value == "True" || value == "False")
                                 {
-                                    if (!newCurPset.Properties.ContainsKey(temp))
-                                        newCurPset.Properties.Add(temp, "IfcBoolean");
+                                    if (!newCurPset.Properties.ContainsKey(propName))
+                                        newCurPset.Properties.Add(propName, "IfcBoolean");
                                     PropertyValue pv = new PropertyValue();
                                     pv.Type = typeof(object);
                                     pv.Value = value;
-                                    if (!newCurPset.Values.ContainsKey(temp))
-                                        newCurPset.Values.Add(temp, pv);
+                                    if (!newCurPset.Values.ContainsKey(propName))
+                                        newCurPset.Values.Add(propName, pv);
                                 }
                                 else if (value == "Unknown")
                                 {
-                                    if (!newCurPset.Properties.ContainsKey(temp))
-                                        newCurPset.Properties.Add(temp, "IfcLogical");
+                                    if (!newCurPset.Properties.ContainsKey(propName))
+                                        newCurPset.Properties.Add(propName, "IfcLogical");
                                     PropertyValue pv = new PropertyValue();
                                     pv.Type = typeof(object);
                                     pv.Value = value;
-                                    if (!newCurPset.Values.ContainsKey(temp))
-                                        newCurPset.Values.Add(temp, pv);
+                                    if (!newCurPset.Values.ContainsKey(propName))
+                                        newCurPset.Values.Add(propName, pv);
                                 }
                                 else
                                 {
-                                    if (!newCurPset.Properties.ContainsKey(temp))
-                                        newCurPset.Properties.Add(temp, "IfcText");
+                                    if (!newCurPset.Properties.ContainsKey(propName))
+                                        newCurPset.Properties.Add(propName, "IfcText");
                                     PropertyValue pv = new PropertyValue();
                                     pv.Type = typeof(string);
                                     pv.Value = value;
-                                    if (!newCurPset.Values.ContainsKey(temp))
-                                        newCurPset.Values.Add(temp, pv);
+                                    if (!newCurPset.Values.ContainsKey(propName))
+                                        newCurPset.Values.Add(propName, pv);
                                 }
                             }
                             else if (type == 1070)
                             {
                                 int value = xdatapset[j].GetIntero();
-                                if (!newCurPset.Properties.ContainsKey(temp))
-                                    newCurPset.Properties.Add(temp, "IfcInteger");
+                                if (!newCurPset.Properties.ContainsKey(propName))
+                                    newCurPset.Properties.Add(propName, "IfcInteger");
                                 PropertyValue pv = new PropertyValue();
                                 pv.Type = typeof(int);
                                 pv.Value = value;
-                                if (!newCurPset.Values.ContainsKey(temp))
-                                    newCurPset.Values.Add(temp, pv);
+                                if (!newCurPset.Values.ContainsKey(propName))
+                                    newCurPset.Values.Add(propName, pv);
                             }
                             else if (type == 1040)
                             {
                                 double value = xdatapset[j].GetDouble();
-                                if (!newCurPset.Properties.ContainsKey(temp))
-                                    newCurPset.Properties.Add(temp, "IfcReal");
+                                if (!newCurPset.Properties.ContainsKey(propName))
+                                    newCurPset.Properties.Add(propName, "IfcReal");
                                 PropertyValue pv = new PropertyValue();
                                 pv.Type = typeof(double);
                                 pv.Value = value;
-                                if (!newCurPset.Values.ContainsKey(temp))
-                                    newCurPset.Values.Add(temp, pv);
+                                if (!newCurPset.Values.ContainsKey(propName))
+                                    newCurPset.Values.Add(propName, pv);
                             }
 
                         }
@@ -1325,11 +1325,11 @@ namespace Quatania.CDBIM_PQ_Set
                             // The entity has no qset data yet. Only sets with computed "CD_"
                             // quantities are created, each with CDQ in place of a value. Other
                             // quantities need user input.
-                            var notErasedqsetlist = qsetslist.Where(t => t.Quantities.Count(u => u.Value.Contains("CD_"))>0).ToList();
-                            if (notErasedqsetlist.Count > 0)
+                            var computedQsetList = qsetslist.Where(t => t.Quantities.Count(u => u.Value.Contains("CD_"))>0).ToList();
+                            if (computedQsetList.Count > 0)
                             {
                                 xdqset.Add(1001, BimRegApps.CD_BIM_QSET);
-                                foreach(var nqset in notErasedqsetlist)
+                                foreach(var nqset in computedQsetList)
                                 {
                                     xdqset.Add(1000, "qset");
                                     xdqset.Add(1000, nqset.Name);
@@ -1644,25 +1644,25 @@ namespace Quatania.CDBIM_PQ_Set
         /// names. For 1001/1003 the old name was the facility part. For 1004/1006 it was the
         /// facility. For other types the old name does not take part in the lookup key.
         /// </summary>
-        public void EditForSpaceChange(int spaceType, string oldName, string facility, string facilityPart, string nomeIternoTrac)
+        public void EditForSpaceChange(int spaceType, string oldName, string facility, string facilityPart, string nomeInternoTrac)
         {
-            string facBis = "";
-            string facPartBis = "";
+            string oldFacility = "";
+            string oldFacilityPart = "";
             if (spaceType == 1001 || spaceType == 1003)
             {
-                facBis = facility;
-                facPartBis = oldName;
+                oldFacility = facility;
+                oldFacilityPart = oldName;
 
             }
             else if (spaceType == 1004 || spaceType == 1006)
-                facBis = oldName;
+                oldFacility = oldName;
 
-            string key = GetPQsetSpaceKey(spaceType, facBis, facPartBis, nomeIternoTrac);
-            var entGet = GetPQSetSpacesEnt(spaceType, key);
+            string oldKey = GetPQsetSpaceKey(spaceType, oldFacility, oldFacilityPart, nomeInternoTrac);
+            var entGet = GetPQSetSpacesEnt(spaceType, oldKey);
             if (entGet!=null)
             {
-                string key1 = GetPQsetSpaceKey(spaceType, facility, facilityPart, nomeIternoTrac);
-                EditPQsetSpaceEnt(entGet, spaceType, key1);
+                string newKey = GetPQsetSpaceKey(spaceType, facility, facilityPart, nomeInternoTrac);
+                EditPQsetSpaceEnt(entGet, spaceType, newKey);
             }
         }
 
