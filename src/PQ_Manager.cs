@@ -114,12 +114,12 @@ namespace Quatania.CDBIM_PQ_Set
         /// during the rebuild pass in UpdateAllEntitiesData. Set names that equal this text would
         /// be dropped too.
         /// </summary>
-        private string ERASED = "|ERASED|";
+        private const string ERASED = "|ERASED|";
         /// <summary>
         /// Written over a field name to mark that field, and the entries that follow it, for
         /// removal during the rebuild pass.
         /// </summary>
-        private string ERASED_FIELD = "ERASED_FIELD";
+        private const string ERASED_FIELD = "ERASED_FIELD";
         #endregion
 
         #region Start
@@ -158,8 +158,7 @@ namespace Quatania.CDBIM_PQ_Set
                     StringBuilder name = new StringBuilder(256);
                     int priority = 0;
                     unmgdGetPropertyInfo(i, ref ty, name, ref priority);
-                    PropertyInfo pinfo = new PropertyInfo(ty, name.ToString(), priority);
-                    PropertyInfos.Add(pinfo);
+                    PropertyInfos.Add(new PropertyInfo(ty, name.ToString(), priority));
                 }
                 PropertyInfos = PropertyInfos.OrderBy(t => t.Priority).ToList();
             }
@@ -334,8 +333,8 @@ namespace Quatania.CDBIM_PQ_Set
                         }
                     }
 
-                    // 2000 is the project type, the same value RunForSpace treats as IfcProject.
-                    SavePQset(CdObjectsManager.GetObjectIfcClass(2000));
+                    // The project's sets, the same type RunForSpace treats as IfcProject.
+                    SavePQset(CdObjectsManager.GetObjectIfcClass((int)BIM_OBJ.ContextType.IfcProject));
 
                     // Renamed, deleted or retyped custom sets and fields must also be changed in
                     // the XData already stored on entities. Otherwise those entities would keep
@@ -460,9 +459,8 @@ namespace Quatania.CDBIM_PQ_Set
         /// sets are never written back. If the class has no list, its file is left untouched. If
         /// the list has no custom sets, the file becomes an empty JSON array.
         /// </summary>
-        public void SavePQset(string _ifcClass)
+        public void SavePQset(string ifcClass)
         {
-            string ifcClass = _ifcClass;
             string psetPath = "";
             string qsetPath = "";
             try
@@ -1524,9 +1522,8 @@ namespace Quatania.CDBIM_PQ_Set
             if (xdataString.Contains("|"))
             {
                 string[] words = xdataString.Split(new[] { "|" }, StringSplitOptions.None);
-                string t = words[0];
                 ifcPropertyType = words[1];
-                return t;
+                return words[0];
             }
             else
                 return xdataString;
@@ -1557,8 +1554,7 @@ namespace Quatania.CDBIM_PQ_Set
                     StringBuilder name = new StringBuilder(256);
                     int priority = 0;
                     unmgdGetPropertyInfo(i, ref ty, name, ref priority);
-                    PropertyInfo pinfo = new PropertyInfo(ty, name.ToString(), priority);
-                    PropertyInfos.Add(pinfo);
+                    PropertyInfos.Add(new PropertyInfo(ty, name.ToString(), priority));
                 }
                 PropertyInfos = PropertyInfos.OrderBy(t => t.Priority).ToList();
             }
@@ -1589,7 +1585,7 @@ namespace Quatania.CDBIM_PQ_Set
             IEntityIDMgd curEntId = null;
             string ifcClass = "";
 
-            if (spaceType != 2000)
+            if (spaceType != (int)BIM_OBJ.ContextType.IfcProject)
             {
                 spacePsetKey = GetPQsetSpaceKey(spaceType, facility, facilityPart, nomeInternoTrac);
             }
@@ -1624,7 +1620,7 @@ namespace Quatania.CDBIM_PQ_Set
             string comm = "CDBIMSPACES";
             // The space master (1008) and the project use the set-style form. Other space types
             // use the spaces form.
-            if (spaceType == 1008 || spaceType == 2000)
+            if (spaceType == 1008 || spaceType == (int)BIM_OBJ.ContextType.IfcProject)
                 comm = "CDBIMSET";
 
 
@@ -1866,8 +1862,7 @@ namespace Quatania.CDBIM_PQ_Set
                     StringBuilder name = new StringBuilder(256);
                     int priority = 0;
                     unmgdGetPropertyInfo(i, ref ty, name, ref priority);
-                    PropertyInfo pinfo = new PropertyInfo(ty, name.ToString(), priority);
-                    PropertyInfos.Add(pinfo);
+                    PropertyInfos.Add(new PropertyInfo(ty, name.ToString(), priority));
                 }
                 PropertyInfos = PropertyInfos.OrderBy(t => t.Priority).ToList();
             }
