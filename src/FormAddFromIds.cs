@@ -244,7 +244,7 @@ namespace Quatania.CDBIM_PQ_Set
                 foreach (var idsField in kv_idsProp.Value)
                 {
                     TreeNode tn_field = tn_idsProp.Nodes.Add(idsField.QBaseName(), idsField.QBaseName(), 3, 3);
-                    TreeNode tn_dataType = tn_field.Nodes.Add("datatype", idsField.DataType, 5, 5);
+                    tn_field.Nodes.Add("datatype", idsField.DataType, 5, 5);
 
                     if (ValidateDataType(tn_field))
                     {
@@ -353,8 +353,8 @@ namespace Quatania.CDBIM_PQ_Set
         /// </summary>
         private bool ValidateDataType(TreeNode field)
         {
-            bool eVal = false;
-            if (field.Level != 2) return eVal;
+            bool valid = false;
+            if (field.Level != 2) return valid;
 
             int pqImg = field.Parent.ImageIndex;
 
@@ -371,14 +371,14 @@ namespace Quatania.CDBIM_PQ_Set
                     if (datatype.StartsWith("penum_"))
                     {
                         field.Nodes[0].Text = "IfcPropertyEnumeratedValue";
-                        eVal = true;
+                        valid = true;
                     }
-                    else eVal = false;
+                    else valid = false;
                 }
                 else
                 {
                     field.Nodes[0].Text = f;
-                    eVal = true;
+                    valid = true;
                 }
             }
             else if (pqImg == (int)PQ_TYPE.QSET)
@@ -387,17 +387,17 @@ namespace Quatania.CDBIM_PQ_Set
                 var f = qTypes.FirstOrDefault(t => t.ToLower() == field.Nodes[0].Text.ToLower());
                 if (string.IsNullOrEmpty(f))
                 {
-                    eVal = false;
+                    valid = false;
                 }
                 else
                 {
                     // The canonical casing is required because Ok_Click looks the text up with an
                     // exact IndexOf.
                     field.Nodes[0].Text = f;
-                    eVal = true;
+                    valid = true;
                 }
             }
-            return eVal;
+            return valid;
         }
 
         /// <summary>
